@@ -96,7 +96,7 @@ namespace Yargis.Network
         public TCPServer TCPServ { get; private set; }
 
         /// <summary>
-        /// Opens a connection from that address; its client end is null for a machine that is not this one.
+        /// Opens a connection from that address; client is the end that gets what is sent on it, or null.
         /// </summary>
         public IServerConnection Accept(IPAddress ip, bool admin, GameClient client)
         {

@@ -1,5 +1,4 @@
 using System.Linq;
-using Microsoft.Xna.Framework;
 using XEL.GUI;
 using XEL.GUI.Controls;
 using Yargis;

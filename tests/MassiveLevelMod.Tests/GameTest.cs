@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Microsoft.Xna.Framework;
 using NLua;
 using PlazSharp.Network.Helpers;

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net;
 using Microsoft.Xna.Framework;
 using XEL.GUI;
 using Yargis;
@@ -36,7 +37,7 @@ namespace MassiveLevelMod.Tests
             Mod.MaxScreenId = 5;
             Mod.PlayersCount = 3;
             Mod.SetScreensCount = 2;
-            Mod.SetScreens.Add(Global.Network.Server.Accept(PlazSharp.Network.Helpers.IPHelper.GetOwnIP(), true, null));
+            Mod.SetScreens.Add(Global.Network.Server.Accept(IPAddress.Loopback, true, null));
 
             Start();
             Frames(30);

@@ -1,6 +1,4 @@
-using System.Linq;
 using System.Net;
-using PlazSharp.Network.Helpers;
 using Xunit;
 using Yargis;
 
