@@ -2,13 +2,10 @@
 import('Yargis', 'Yargis')
 import('Yargis', 'Yargis.Components')
 import('Yargis', 'XEL.GUI')
-import('MonoGame.Framework', 'Microsoft.Xna.Framework')
 
-local function add(entity, name, y, strafe)
+local function add(entity, name, strafe)
   entity.Name = name
-  local world = WorldComponent()
-  world.Location = Vector3(0, y, 0)
-  entity.Components:Add(world)
+  entity.Components:Add(WorldComponent())
   if strafe then entity.Components:Add(strafe) end
   Global.Level.Objects:Add(entity)
 end
@@ -31,14 +28,14 @@ local function frames(count, title)
   end
 end
 
-add(Entity(), 'Yargis Logo', 0)
+add(Entity(), 'Yargis Logo')
 local auto = AutoStrafeComponent()
 auto.MaxY = 20
 auto.IntensityOverage = 2
-add(Ship(), 'Hawktail', 0, auto)
+add(Ship(), 'Hawktail', auto)
 local timed = TimedAutoStrafeComponent()
 timed.StrafeTime = 0.5
-add(Ship(), 'Amukil', 0, timed)
+add(Ship(), 'Amukil', timed)
 Global.Objects:AddRange(Global.Level.Objects:CreateInstancesPreserveID())
 
 MassiveLevel_Start()
