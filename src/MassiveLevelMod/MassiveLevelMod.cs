@@ -237,7 +237,7 @@ namespace MassiveLevelMod
                 var fov = Global.Camera.FieldOfView;
                 var visible = (float)(Math.Tan(fov / 2.0) * camZ) + offset;
 
-                Global.Session.CurrentCameraLocation = new Microsoft.Xna.Framework.Vector3((float)(-2f * visible * ScreenId.Value), Global.Session.CurrentCameraLocation.Y, Global.Session.CurrentCameraLocation.Z);
+                Global.Session.CurrentCameraLocation = new Microsoft.Xna.Framework.Vector3(-2f * visible * ScreenId.Value, Global.Session.CurrentCameraLocation.Y, Global.Session.CurrentCameraLocation.Z);
                 Global.Camera.Position = Global.Session.CurrentCameraLocation;
             }
         }
@@ -323,9 +323,9 @@ namespace MassiveLevelMod
             }
             else if (cmd == (Command)(1000 + 6))
             {
-                var players = (int)int.Parse(msg[1]);
-                var screens = (int)int.Parse(msg[2]);
-                var max = (int)int.Parse(msg[3]);
+                var players = int.Parse(msg[1]);
+                var screens = int.Parse(msg[2]);
+                var max = int.Parse(msg[3]);
                 ReceiveAdminStats(players, screens, max);
                 return true;
             }
@@ -402,7 +402,7 @@ namespace MassiveLevelMod
                 if (IsRemoteAdmin(client))
                 {
                     var weaponType = 0;
-                    if (msg.Length > 2) weaponType = (int)int.Parse(msg[2]);
+                    if (msg.Length > 2) weaponType = int.Parse(msg[2]);
                     ReceiveFireBullet(Guid.Parse(msg[1]), weaponType);
                 }
                 return true;
