@@ -121,8 +121,7 @@ namespace MassiveLevelMod
                     }
                     else
                     {
-                        int? screenId = MassiveLevelMod.Instance.ScreenId;
-                        if (screenId != null)
+                        if (MassiveLevelMod.Instance.ScreenId != null)
                         {
                             MassiveLevelMod.Instance.ReceiveSetCamera(MassiveLevelMod.Instance.ScreenId.Value,
                                 MassiveLevelMod.Instance.CameraOffset);
@@ -150,8 +149,7 @@ namespace MassiveLevelMod
                         message += MassiveLevelMod.Instance.MaxScreenId;
                     }
                     message += " / NUM SET: ";
-                    int? serverSetScreensCount = MassiveLevelMod.Instance.SetScreensCount;
-                    if (serverSetScreensCount != null)
+                    if (MassiveLevelMod.Instance.SetScreensCount != null)
                     {
                         message += MassiveLevelMod.Instance.SetScreensCount.Value.ToString();
                     }
@@ -501,8 +499,7 @@ namespace MassiveLevelMod
             playersLabel.Events.OnUpdate += new ControlEventHandler((ctrl) =>
                 {
                     string text = "Players: ";
-                    int? serverPlayersCount = MassiveLevelMod.Instance.PlayersCount;
-                    if (serverPlayersCount != null)
+                    if (MassiveLevelMod.Instance.PlayersCount != null)
                     {
                         text += MassiveLevelMod.Instance.PlayersCount.Value.ToString() + " (Stats)";
                     }
