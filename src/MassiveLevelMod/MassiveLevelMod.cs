@@ -287,10 +287,10 @@ namespace MassiveLevelMod
             });
         }
 
-        public void ReceiveAdminStats(int players, int screen, int max)
+        public void ReceiveAdminStats(int players, int screens, int max)
         {
             PlayersCount = players;
-            SetScreensCount = screen;
+            SetScreensCount = screens;
             MaxScreenId = max;
         }
 
@@ -401,9 +401,9 @@ namespace MassiveLevelMod
             {
                 if (IsRemoteAdmin(client))
                 {
-                    var weaponType = 0;
-                    if (msg.Length > 2) weaponType = int.Parse(msg[2]);
-                    ReceiveFireBullet(Guid.Parse(msg[1]), weaponType);
+                    var slotNo = 0;
+                    if (msg.Length > 2) slotNo = int.Parse(msg[2]);
+                    ReceiveFireBullet(Guid.Parse(msg[1]), slotNo);
                 }
                 return true;
             }
